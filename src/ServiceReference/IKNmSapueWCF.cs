@@ -19,6 +19,7 @@ namespace KNmSapueBD.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
 
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmSapueWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKNmSapueWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
 
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmSapueWCF/AS_GetParams", ReplyAction="http://kactus/IKNmSapueWCF/AS_GetParamsResponse")]
