@@ -79,6 +79,11 @@ namespace AppServer
             return Run(sql, values, out query);
         }
 
+        static object[] FirstColumn(string sql, params object[] values)
+        {
+            return Run(sql, values).Select(r => ((object[])r)[0]).ToArray();
+        }
+
         static string Table(string name)
         {
             return "\"" + name.Replace("\"", "\"\"") + "\"";
@@ -165,13 +170,13 @@ namespace AppServer
         public object AS_GetProviderNames()
         {
             LoggedIn();
-            return Run("SELECT name FROM sqlite_master WHERE type = 'table'").Select(r => ((object[])r)[0]).ToArray();
+            return FirstColumn("SELECT name FROM sqlite_master WHERE type = 'table'");
         }
 
         public object AS_GetParams(string ProviderName, ref object OwnerData)
         {
             LoggedIn();
-            return Run("SELECT name FROM pragma_table_info(?)", ProviderName).Select(r => ((object[])r)[0]).ToArray();
+            return FirstColumn("SELECT name FROM pragma_table_info(?)", ProviderName);
         }
 
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
@@ -215,8 +220,7 @@ namespace AppServer
         public void BuscarPathProgramaArreglo(object[] pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object[] pDataOUT)
         {
             LoggedIn();
-            pDataOUT = pArrPrograma.Select(code => Run("SELECT path FROM programas WHERE codigo = ?", code)
-                .Select(r => ((object[])r)[0]).FirstOrDefault()).ToArray();
+            pDataOUT = pArrPrograma.Select(code => FirstColumn("SELECT path FROM programas WHERE codigo = ?", code).FirstOrDefault()).ToArray();
         }
 
         public int GenerarRMT(object[] pDataIN)
@@ -226,7 +230,7 @@ namespace AppServer
             lock (db)
             {
                 Run("INSERT INTO rmt VALUES (?, ?, ?)", string.Join("|", pDataIN), user, company);
-                return Convert.ToInt32(((object[])Run("SELECT last_insert_rowid()")[0])[0]);
+                return Convert.ToInt32(FirstColumn("SELECT last_insert_rowid()")[0]);
             }
         }
     }
