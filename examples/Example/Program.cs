@@ -5,7 +5,7 @@ using KNmSapueBD;
 using (var server = new KNmSapue())
 {
     server.Set_Appserver(args[0], args[1]);
-    if (server.ProgramLogin(new object[] { args[2] }, out object login, out string error) == 1)
+    if (server.ProgramLogin(new object[] { args[2] }, out _, out string error) == 1)
     {
         Console.WriteLine("Login failed: " + error);
         return;

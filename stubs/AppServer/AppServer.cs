@@ -49,7 +49,7 @@ namespace AppServer
 
         // Runs sql with values for its ? placeholders; a query gives its rows, another statement
         // gives {rows affected}.
-        static object[] Run(string sql, IEnumerable<object> values, out bool query)
+        static object[] Run(string sql, params object[] values)
         {
             lock (db)
             using (var command = new SqliteCommand(sql, db))
@@ -58,8 +58,7 @@ namespace AppServer
                     command.Parameters.Add(new SqliteParameter { Value = value });
                 using (var reader = command.ExecuteReader())
                 {
-                    query = reader.FieldCount > 0;
-                    if (!query)
+                    if (reader.FieldCount == 0)
                         return new object[] { reader.RecordsAffected };
                     var rows = new List<object>();
                     while (reader.Read())
@@ -71,12 +70,6 @@ namespace AppServer
                     return rows.ToArray();
                 }
             }
-        }
-
-        static object[] Run(string sql, params object[] values)
-        {
-            bool query;
-            return Run(sql, values, out query);
         }
 
         static object[] FirstColumn(string sql, params object[] values)
@@ -116,8 +109,7 @@ namespace AppServer
             pStError = "";
             try
             {
-                bool query;
-                pDataOUT = Run((string)pDataIN[0], pDataIN.Skip(1), out query);
+                pDataOUT = Run((string)pDataIN[0], pDataIN.Skip(1).ToArray());
                 return 0;
             }
             catch (SqliteException e)
