@@ -107,6 +107,8 @@ namespace KNmSapueBD
             g_valueA = valueA;
             g_valueB = valueB;
 
+            // The channel being replaced, often faulted, is released first.
+            Dispose();
             com = new ServiceWrapper<IKNmSapueWCF>(valueA, valueB).Channel;
         }
 
@@ -139,9 +141,8 @@ namespace KNmSapueBD
             }
             catch (TimeoutException timeProblem)
             {
-                InicializaServer();
-                objRetorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return objRetorno == null ? DBNull.Value : objRetorno;
+                // The server may have applied the delta before the timeout, so it is not sent again.
+                throw new COMException(timeProblem.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -616,12 +617,8 @@ namespace KNmSapueBD
             }
             catch (TimeoutException timeProblem)
             {
-                InicializaServer();
-                object[] arrayIN = (object[])pDataIN;
-                object[] arrayOUT;
-                int retorno = com.EjecutarSQL(arrayIN, out arrayOUT, out pStError);
-                pDataOUT = arrayOUT;
-                return retorno;
+                // The server may have run the statement before the timeout, so it is not sent again.
+                throw new COMException(timeProblem.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {
