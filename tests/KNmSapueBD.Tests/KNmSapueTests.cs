@@ -1,5 +1,7 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using Xunit;
 
 namespace KNmSapueBD.Tests
@@ -62,6 +64,38 @@ namespace KNmSapueBD.Tests
 
             Assert.Equal(1, server.EjecutarSQL(new object[] { "SELECT * FROM missing_t" }, out _, out string error));
             Assert.Contains("no such table", error);
+        }
+
+        // The channel stops waiting for an answer after 100 ms.
+        static KNmSapue TimesOut(KNmSapue server)
+        {
+            var channel = typeof(KNmSapue).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
+            ((IContextChannel)channel).OperationTimeout = TimeSpan.FromMilliseconds(100);
+            return server;
+        }
+
+        [Fact]
+        public void TimedOutChangesAreNotSentAgain()
+        {
+            // Each insert into slow_t keeps the server busy for a while, so a call that makes one
+            // times out after the server has done it. It runs on a server of its own and is read on
+            // a session opened first: under Mono a connection opened after a call timed out may
+            // not open for a minute.
+            using var own = new AppServerProcess();
+            using var reader = own.Login();
+            Sql(reader, "CREATE TABLE big AS WITH RECURSIVE c(x) AS (SELECT 1 UNION ALL SELECT x + 1 FROM c WHERE x < 250) SELECT x FROM c");
+            Sql(reader, "CREATE TABLE slow_t (a)");
+            Sql(reader, "CREATE TRIGGER slow AFTER INSERT ON slow_t BEGIN SELECT count(*) FROM big a, big b, big c; END");
+            using KNmSapue updates = TimesOut(own.Login()), sql = TimesOut(own.Login());
+
+            object owner = null;
+            var e = Assert.Throws<COMException>(() => updates.AS_ApplyUpdates("slow_t", new object[] { new object[] { 1 } }, 0, out _, ref owner));
+            Assert.StartsWith("System.TimeoutException", e.Message);
+            Assert.Equal(new object[] { new object[] { 1L } }, Sql(reader, "SELECT count(*) FROM slow_t"));
+
+            e = Assert.Throws<COMException>(() => sql.EjecutarSQL(new object[] { "INSERT INTO slow_t VALUES (2)" }, out _, out _));
+            Assert.StartsWith("System.TimeoutException  ", e.Message);
+            Assert.Equal(new object[] { new object[] { 2L } }, Sql(reader, "SELECT count(*) FROM slow_t"));
         }
 
         [Fact]
