@@ -12,9 +12,9 @@ namespace KNmSapueBD
     public interface IKNmSapue
     {
         /// <summary>
-        /// Must be called first. It builds the channel to the server from these two values.
+        /// Must be called first. It builds the channel to the server at host and port.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         /// <summary>
         /// Input and output are object arrays passed as variants. A result of 1 means the login
         /// failed.
@@ -77,8 +77,8 @@ namespace KNmSapueBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
 
         /// <summary>
         /// Reconnects using the endpoint values and login data from the last Set_Appserver and
@@ -89,7 +89,7 @@ namespace KNmSapueBD
         {
             // The channel is rebuilt first so that the login below runs on the new session rather
             // than on the broken one.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // A login result of 1 counts as failure and is raised to the COM caller with the
             // server's error text.
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1) 
@@ -102,14 +102,14 @@ namespace KNmSapueBD
         /// The arguments are kept so that InicializaServer can rebuild the same channel after a
         /// lost connection or timeout.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
             // The channel being replaced, often faulted, is released first.
             Dispose();
-            com = new ServiceWrapper<IKNmSapueWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKNmSapueWCF>(host, port).Channel;
         }
 
         /// <summary>

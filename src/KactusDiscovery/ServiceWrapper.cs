@@ -3,17 +3,17 @@ using System.ServiceModel;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Builds the channel to the application server: valueA is its host and valueB its port. The
-    /// endpoint's path is the contract type's name.
+    /// Builds the channel to the application server at host and port. The endpoint's path is the
+    /// contract type's name.
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress($"net.tcp://{valueA}:{valueB}/{typeof(T).Name}"));
+                new EndpointAddress($"net.tcp://{host}:{port}/{typeof(T).Name}"));
             Channel = factory.CreateChannel();
         }
     }
