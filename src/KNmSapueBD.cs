@@ -536,8 +536,7 @@ namespace KNmSapueBD
             {
                 object[] arrayIN = (object[])pDataIN;
                 
-                int retorno = com.GenerarRMT(arrayIN);
-                return retorno;
+                return com.GenerarRMT(arrayIN);
             }
             catch (FaultException e)
             {
